@@ -384,10 +384,10 @@ namespace BelleFen.DigitalDispalySignage.Helper
                         if (response_screen.TypeName == "SalesAndListings")
                         {
                             List<Property> listings = response_screen?.Properties
-                                                                       .Where(p => p.ListDate == null && p.IsSold == true && String.IsNullOrEmpty(p.SaleType))
+                                                                       .Where(p => p.ListDate != null && p.IsSold != true && String.IsNullOrEmpty(p.SaleType))
                                                                        .ToList();
                             List<Property> sales = response_screen?.Properties
-                                                                       .Where(p => p.SaleDate == null && (p.IsSold == false || !string.IsNullOrEmpty(p.SaleType)))
+                                                                       .Where(p => p.SaleDate != null && (p.IsSold == true || !string.IsNullOrEmpty(p.SaleType)))
                                                                        .ToList();
 
                             var totalPageCount = listings?.Count > sales?.Count ? listings.Count : sales?.Count;

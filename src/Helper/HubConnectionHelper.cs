@@ -67,7 +67,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
             }
         }
 
-        public static string hubUrl= "https://portal.signage-hub.example/digitalDisplayHub";
+        public static string hubUrl= Services.SignageService.PortalUrl + "digitalDisplayHub";
         public static HubConnection connection;
     }
 }

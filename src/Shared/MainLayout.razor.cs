@@ -466,6 +466,7 @@ namespace BelleFen.DigitalDispalySignage.Shared
                             await Task.Delay(2000);
                             LoadRunningConfigAndSetCurrentScreen();
                         }
+                        SetData();
                     }
                     // The loop runs off the render context, so the re-render must be marshalled
                     // through InvokeAsync.
