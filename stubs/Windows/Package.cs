@@ -27,7 +27,7 @@ namespace Windows.ApplicationModel
 
 namespace Windows.Management.Deployment
 {
-	[Flags] public enum DeploymentOptions { None = 0, ForceApplicationShutdown = 1, ForceTargetApplicationShutdown = 64 }
+	[Flags] public enum DeploymentOptions { None = 0, ForceApplicationShutdown = 1 }
 
 	public class PackageManager
 	{

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Core
 {
-	public enum MsoTriState { msoTrue = -1, msoFalse = 0, msoCTrue = 1, msoTriStateToggle = -3, msoTriStateMixed = -2 }
+	public enum MsoTriState { msoTrue = -1, msoFalse = 0 }
 }
 
 namespace Microsoft.Office.Interop.PowerPoint
@@ -42,6 +42,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 	{
 		// A 1x1 white PNG.
 		static readonly byte[] Blank = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC");
-		public void Export(string FileName, string FilterName, int ScaleWidth = 0, int ScaleHeight = 0) => File.WriteAllBytes(FileName, Blank);
+		public void Export(string FileName, string FilterName) => File.WriteAllBytes(FileName, Blank);
 	}
 }

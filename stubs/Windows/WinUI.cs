@@ -67,7 +67,7 @@ namespace Microsoft.UI
 namespace Microsoft.UI.Windowing
 {
 	public class AppWindowPresenter { }
-	public enum OverlappedPresenterState { Maximized, Minimized, Restored }
+	public enum OverlappedPresenterState { Maximized, Restored }
 	public class OverlappedPresenter : AppWindowPresenter
 	{
 		public bool HasBorder { get; private set; } = true;
@@ -76,8 +76,6 @@ namespace Microsoft.UI.Windowing
 		public OverlappedPresenterState State { get; private set; } = OverlappedPresenterState.Restored;
 		public void SetBorderAndTitleBar(bool hasBorder, bool hasTitleBar) { HasBorder = hasBorder; HasTitleBar = hasTitleBar; }
 		public void Maximize() => State = OverlappedPresenterState.Maximized;
-		public void Minimize() => State = OverlappedPresenterState.Minimized;
-		public void Restore() => State = OverlappedPresenterState.Restored;
 	}
 	public class AppWindow
 	{
