@@ -21,12 +21,12 @@ namespace BelleFen.DigitalDispalySignage.Tests
         const string RunningScreens = "runningconfig/screens.json";
 
         [Fact]
-        public void StartFetchesLoadsTheScheduleAndJoinsTheHub()
+        public async Task StartFetchesLoadsTheScheduleAndJoinsTheHub()
         {
             var uuid = Registered();
             DirectoryHelper.DeleteDirectoriesForApp();
             // As in a new process: no hub connection yet.
-            HubConnectionHelper.connection?.StopAsync().Wait();
+            await (HubConnectionHelper.connection?.StopAsync() ?? Task.CompletedTask);
             HubConnectionHelper.connection = null;
 
             var app = MauiProgram.CreateMauiApp().Services.GetRequiredService<IApplication>();
