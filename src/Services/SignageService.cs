@@ -16,7 +16,7 @@ namespace BelleFen.DigitalDispalySignage.Services
         private string registrationKey = string.Empty;
         private string uuid = string.Empty;
 
-        private string Device => $"?registrationKey={Uri.EscapeDataString(registrationKey)}&uuid={Uri.EscapeDataString(uuid)}";
+        private string DeviceQuery => $"?registrationKey={Uri.EscapeDataString(registrationKey)}&uuid={Uri.EscapeDataString(uuid)}";
 
         public Stream Register(string registrationKey, string uuId, string osName, string appVersion)
         {
@@ -26,11 +26,11 @@ namespace BelleFen.DigitalDispalySignage.Services
             });
         }
 
-        public Stream GetComputerConfig() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/computerconfig" + Device));
-        public Stream GetCurrentSchedule() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/currentschedule" + Device));
-        public Stream GetSchedule() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/schedules" + Device));
-        public Stream GetSettings() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/settings" + Device));
-        public Stream GetContent(int configId) => Send(new HttpRequestMessage(HttpMethod.Get, $"api/device/content/{configId}" + Device));
+        public Stream GetComputerConfig() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/computerconfig" + DeviceQuery));
+        public Stream GetCurrentSchedule() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/currentschedule" + DeviceQuery));
+        public Stream GetSchedule() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/schedules" + DeviceQuery));
+        public Stream GetSettings() => Send(new HttpRequestMessage(HttpMethod.Get, "api/device/settings" + DeviceQuery));
+        public Stream GetContent(int configId) => Send(new HttpRequestMessage(HttpMethod.Get, $"api/device/content/{configId}" + DeviceQuery));
 
         public async Task DownLoadFile(string path, string saveToPath)
         {
@@ -51,9 +51,9 @@ namespace BelleFen.DigitalDispalySignage.Services
             uuid = File.Exists(uuidFilePath) ? File.ReadAllText(uuidFilePath) : string.Empty;
         }
 
-        public void ResetReboot() => Send(new HttpRequestMessage(HttpMethod.Post, "api/device/resetreboot" + Device))?.Dispose();
+        public void ResetReboot() => Send(new HttpRequestMessage(HttpMethod.Post, "api/device/resetreboot" + DeviceQuery))?.Dispose();
 
-        public Task<Stream> GetUpdates() => Task.Run(() => Send(new HttpRequestMessage(HttpMethod.Get, "api/updates" + Device)));
+        public Task<Stream> GetUpdates() => Task.Run(() => Send(new HttpRequestMessage(HttpMethod.Get, "api/updates" + DeviceQuery)));
 
         private static Stream Send(HttpRequestMessage request)
         {
