@@ -6,6 +6,9 @@ namespace BelleFen.DigitalDispalySignage;
 
 public partial class MainPage : ContentPage
 {
+	RunningConfigJobNew job;
+	AppUpdateJob updateJob;
+
 	public MainPage()
 	{
 		Log.Information("Application started...");
@@ -30,10 +33,10 @@ public partial class MainPage : ContentPage
 				HubConnectionHelper.Connect();
 				FetchConfigHelperNew.RegisterDeviceinHub();
 				// Config refresh every 5 minutes and app update job every 60 minutes.
-				RunningConfigJobNew job = new RunningConfigJobNew(TimeSpan.FromMinutes(5));
+				job = new RunningConfigJobNew(TimeSpan.FromMinutes(5));
 				job.Start();
 
-				AppUpdateJob updateJob = new AppUpdateJob(TimeSpan.FromMinutes(60));
+				updateJob = new AppUpdateJob(TimeSpan.FromMinutes(60));
 				updateJob.Start();
 			}
 		}
@@ -57,21 +60,32 @@ public partial class MainPage : ContentPage
 
 	void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
 	{
-		if (e.NetworkAccess == NetworkAccess.Internet)
+		try
 		{
-			DirectoryHelper.DeleteDirectoriesForApp();
-			DirectoryHelper.CreateRequiredDirectoriesforApp();
-			FetchConfigHelperNew.FetchNew();
-			FetchConfigHelperNew.FetchSettings();
-			FetchConfigHelperNew.isPresentScheudleBusiness = null;
-			FetchConfigHelperNew.LoadSchedule();
-			HubConnectionHelper.Connect();
-			FetchConfigHelperNew.RegisterDeviceinHub();
-			RunningConfigJobNew job = new RunningConfigJobNew(TimeSpan.FromMinutes(5));
-			job.Start();
+			if (e.NetworkAccess == NetworkAccess.Internet)
+			{
+				DirectoryHelper.DeleteDirectoriesForApp();
+				DirectoryHelper.CreateRequiredDirectoriesforApp();
+				FetchConfigHelperNew.FetchNew();
+				FetchConfigHelperNew.FetchSettings();
+				FetchConfigHelperNew.isPresentScheudleBusiness = null;
+				FetchConfigHelperNew.LoadSchedule();
+				HubConnectionHelper.Connect();
+				FetchConfigHelperNew.RegisterDeviceinHub();
+				// The jobs keep running while offline: start them once, on the first connection.
+				if (job == null)
+				{
+					job = new RunningConfigJobNew(TimeSpan.FromMinutes(5));
+					job.Start();
 
-			AppUpdateJob updateJob = new AppUpdateJob(TimeSpan.FromMinutes(60));
-			updateJob.Start();
+					updateJob = new AppUpdateJob(TimeSpan.FromMinutes(60));
+					updateJob.Start();
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, $"Error occured in MainPage OnConnectivityChanged Method, Exception Message: {ex.Message}");
 		}
 	}
 }

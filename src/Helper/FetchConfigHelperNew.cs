@@ -74,7 +74,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
                                 presentSchedule = JsonSerializer.Deserialize<Schedule>(fs);
                             }
 
-                            if (presentSchedule == null || presentSchedule.Name.Equals(currentScheduleResult.CurrentSchedule.Name) == false || presentSchedule.LastUpdatedDate < currentScheduleResult.CurrentSchedule.LastUpdatedDate)
+                            if (presentSchedule == null || presentSchedule.Name.Equals(currentScheduleResult.CurrentSchedule.Name) == false || presentSchedule.LastUpdatedDate < currentScheduleResult.CurrentSchedule.LastUpdatedDate || !File.Exists(targetFileScreens))
                                 isScheduleUpdated = true;
                             if (isScheduleUpdated)
                             {
@@ -139,9 +139,9 @@ namespace BelleFen.DigitalDispalySignage.Helper
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Error(ex, "Error occured in Fetch Method, Exception Message: " + ex.Message);
             }
         }
         public static void FetchNew()
@@ -266,7 +266,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
 
                     screens.RemoveAll(s => s.SlideShowId == slideShow.Id);
                     var newScreens = GetScreensBySlideShowId(slideShow.Id);
-                    screens.InsertRange(screenIndex, newScreens);//insert at index
+                    screens.InsertRange(screenIndex == -1 ? screens.Count : screenIndex, newScreens);//insert at index, or at the end for a slideshow with no stored screens
                 }
             }
             WriteToFileScreens(screens);
@@ -314,7 +314,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
 
                     screens.RemoveAll(s => s.SlideShowId == slideShow.Id);
                     var newScreens = GetScreensBySlideShowId(slideShow.Id);
-                    screens.InsertRange(screenIndex, newScreens);//insert at index
+                    screens.InsertRange(screenIndex == -1 ? screens.Count : screenIndex, newScreens);//insert at index, or at the end for a slideshow with no stored screens
                 }
             }
             WriteToFileScreensNew(screens, schedulescreenFileName);
@@ -457,12 +457,12 @@ namespace BelleFen.DigitalDispalySignage.Helper
                                         Serilog.Log.Error(ex2, $"Error occured in Retry DownLoadFile. Path:{response_screen.ContentUrl}, SavePath:{filepath}. Exception message: {ex2.Message}");
                                     }
                                 }
-                                if (response_screen.TypeName == "Image")
+                                if (response_screen.TypeName == "Image" && File.Exists(filepath))
                                 {
                                     screens.Add(response_screen);
                                 }
 
-                                if (response_screen.TypeName == "PowerPointSlideshow")
+                                if (response_screen.TypeName == "PowerPointSlideshow" && File.Exists(filepath))
                                 {
                                     Microsoft.Office.Interop.PowerPoint.Application app = new Microsoft.Office.Interop.PowerPoint.Application();
                                     //open powerpoint without a window
@@ -503,7 +503,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
 
             var scheduleData = JsonSerializer.Serialize(schedule);
 
-            if (presentSchedule == null || presentSchedule.Name.Equals(schedule.Name) == false || presentSchedule.LastUpdatedDate < schedule.LastUpdatedDate)
+            if (presentSchedule == null || presentSchedule.Name.Equals(schedule.Name) == false || presentSchedule.LastUpdatedDate < schedule.LastUpdatedDate || !File.Exists(schedule.IsDefault.Value ? defaultTargetFileScreens : businessTargetFileScreens))
                 isScheduleUpdated = true;
             if (isScheduleUpdated)
             {
@@ -771,7 +771,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
         {
             try
             {
-                Stream response = await _signageService.GetUpdates();
+                using Stream response = await _signageService.GetUpdates();
                 var result = JsonSerializer.Deserialize<List<Update>>(response, jsonSerializerOptions);
                 if (result != null && result.Count > 0)
                 {

@@ -54,13 +54,14 @@ namespace BelleFen.DigitalDispalySignage.Jobs
             // throwing from the wait.
             while (await _timer.WaitForNextTickAsync(_cancellationTokenSource.Token))
             {
-                // A failed load is ignored so later ticks still run.
+                // A failed load is logged so later ticks still run.
                 try
                 {
                    FetchConfigHelperNew.LoadSchedule();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Error(ex, "Error occured in RunningConfigJobNew, Exception Message: " + ex.Message);
                 }
             }
         }

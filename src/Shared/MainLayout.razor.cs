@@ -432,9 +432,8 @@ namespace BelleFen.DigitalDispalySignage.Shared
                         if (currentIndex != -1)
                         {
                             // The delay is read from the screen shown before the switch below. A
-                            // null timeout throws here; the outer catch swallows it and the loop
-                            // retries on the next tick.
-                            delay = currentScreen.ScreenTimeoutSeconds.Value * 1000;
+                            // screen with no timeout is shown for 2 seconds.
+                            delay = (currentScreen.ScreenTimeoutSeconds ?? 2) * 1000;
                         }
                         else
                         {
@@ -557,22 +556,28 @@ namespace BelleFen.DigitalDispalySignage.Shared
                         errorMessage = result.Message;
                     }
 
-                    // Success is judged by the cleared error message. A failure reply with an
-                    // empty message is still treated as registered.
-                    if (string.IsNullOrWhiteSpace(errorMessage))
+                    // Success is judged by the cleared error message and the reply's status.
+                    if (string.IsNullOrWhiteSpace(errorMessage) && result.Status.ToLower() == "success")
                     {
                         isRegisterd = true;
-                        // Configuration fetch and the screen loop run off the UI thread in this
-                        // order, so the schedule loads after the settings and the loop starts
-                        // last.
+                        // Configuration fetch runs off the UI thread in this order, so the schedule
+                        // loads after the settings; the screen loop starts last, on the renderer's
+                        // dispatcher, even when the fetch fails.
                         Task.Run(() =>
                         {
-                            FetchConfigHelperNew.FetchNew();
-                            FetchConfigHelperNew.FetchSettings();
-                            FetchConfigHelperNew.isPresentScheudleBusiness = null;
-                            FetchConfigHelperNew.LoadSchedule();
-                            FetchConfigHelperNew.RegisterDeviceinHub();
-                            RunScreenJob();
+                            try
+                            {
+                                FetchConfigHelperNew.FetchNew();
+                                FetchConfigHelperNew.FetchSettings();
+                                FetchConfigHelperNew.isPresentScheudleBusiness = null;
+                                FetchConfigHelperNew.LoadSchedule();
+                                FetchConfigHelperNew.RegisterDeviceinHub();
+                            }
+                            catch (Exception ex)
+                            {
+                                Serilog.Log.Error(ex, "Error occured in RegisterDevice, Exception Message: " + ex.Message);
+                            }
+                            InvokeAsync(RunScreenJob);
                         });
                     }
                 }

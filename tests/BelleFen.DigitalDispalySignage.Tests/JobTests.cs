@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json;
 using Bunit;
 using BelleFen.DigitalDispalySignage.Helper;
@@ -7,6 +8,7 @@ using BelleFen.DigitalDispalySignage.Shared;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Networking;
 using Xunit;
 using static BelleFen.DigitalDispalySignage.Tests.Player;
 
@@ -37,6 +39,12 @@ namespace BelleFen.DigitalDispalySignage.Tests
             Assert.True(HubConnectionHelper.isConnected);
             Assert.Contains(Devices(), d => d["uuid"].ToString() == uuid && d["connectionId"] != null);
             Assert.NotEmpty(Directory.GetFiles(AppData, "Log*.log"));
+
+            // Back online while the hub is still connected: the handler's failure stays inside it.
+            var changed = (EventHandler<ConnectivityChangedEventArgs>)Connectivity.Current.GetType()
+                .GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Connectivity.Current);
+            changed(Connectivity.Current, new ConnectivityChangedEventArgs(NetworkAccess.Internet, []));
+            Assert.True(File.Exists(PathOf(RunningScreens)));
         }
 
         [Fact]
@@ -64,7 +72,8 @@ namespace BelleFen.DigitalDispalySignage.Tests
             File.WriteAllText(PathOf(RunningScreens), JsonSerializer.Serialize(new List<Screen>
             {
                 new() { TypeName = "Image", ContentKey = "tiled.png", DisplayViewType = DisplayViewType.tile, ScreenTimeoutSeconds = 1 },
-                new() { TypeName = "Youtube", ContentKey = "abc123", ScreenTimeoutSeconds = 1 },
+                // No timeout: it still gives way to the next screen.
+                new() { TypeName = "Youtube", ContentKey = "abc123" },
                 new() { TypeName = "SalesAndListings", CurrentPage = 1, TotalPages = 2, ScreenTimeoutSeconds = 1, Properties = [listing] },
             }));
             using var context = new BunitContext();

@@ -46,6 +46,32 @@ namespace BelleFen.DigitalDispalySignage.Tests
         }
 
         [Fact]
+        public void ReloadAddsASlideShowThatHadNoScreensAndRebuildsAMissingScreensFile()
+        {
+            Registered();
+            System.Text.Json.Nodes.JsonNode[] welcome = null;
+            Edit("slideshows/1.json", s => { welcome = s.AsArray().Select(n => n.DeepClone()).ToArray(); s.AsArray().Clear(); });
+            FetchConfigHelperNew.FetchNew();
+            FetchConfigHelperNew.Fetch();
+            Edit("slideshows/1.json", s => { foreach (var screen in welcome) s.AsArray().Add(screen); });
+            Edit("schedules.json", s => s[0]["slideShows"][0]["lastUpdatedDate"] = "2026-12-10T00:00:00");
+
+            FetchConfigHelperNew.FetchNew();
+            FetchConfigHelperNew.Fetch();
+
+            Assert.Equal([2, 2, 2, 2, 2, 1, 1, 1], Read<List<Screen>>("config/businessscreens.json").Select(s => s.SlideShowId));
+            Assert.Equal([2, 2, 2, 2, 2, 1, 1, 1], Read<List<Screen>>("config/screens.json").Select(s => s.SlideShowId));
+
+            File.Delete(PathOf("config/businessscreens.json"));
+            File.Delete(PathOf("config/screens.json"));
+            FetchConfigHelperNew.FetchNew();
+            FetchConfigHelperNew.Fetch();
+
+            Assert.Equal([1, 1, 1, 2, 2, 2, 2, 2], Read<List<Screen>>("config/businessscreens.json").Select(s => s.SlideShowId));
+            Assert.Equal([1, 1, 1, 2, 2, 2, 2, 2], Read<List<Screen>>("config/screens.json").Select(s => s.SlideShowId));
+        }
+
+        [Fact]
         public void LoadScheduleWithoutSettingsClearsTheRunningScreens()
         {
             Registered();
