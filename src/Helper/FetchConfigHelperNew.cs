@@ -65,7 +65,6 @@ namespace BelleFen.DigitalDispalySignage.Helper
                         var currentschedule = JsonSerializer.Serialize(currentScheduleResult.CurrentSchedule);
                         if (currentScheduleResult.CurrentSchedule != null)
                         {
-                            var scheduletimezone = currentScheduleResult.Device;
                             Schedule presentSchedule = null;
                             var scheduleFilePath = Path.Combine(dayConfigFolder, scheduleFileName);
                             if (File.Exists(scheduleFilePath))
@@ -79,15 +78,14 @@ namespace BelleFen.DigitalDispalySignage.Helper
                             if (isScheduleUpdated)
                             {
                                 slideShowIds = currentScheduleResult?.CurrentSchedule?.SlideShows?.Select(s => s.Id).ToList();
-                                var scheduleFilePath2 = Path.Combine(dayConfigFolder, scheduleFileName);
                                 try
                                 {
-                                    File.WriteAllText(scheduleFilePath2, currentschedule);
+                                    File.WriteAllText(scheduleFilePath, currentschedule);
                                 }
                                 catch
                                 {
                                     Task.Delay(2000).Wait();
-                                    File.WriteAllText(scheduleFilePath2, currentschedule);
+                                    File.WriteAllText(scheduleFilePath, currentschedule);
                                 }
                                 //Write Screens from SlideShows
                                 List<Screen> screens = new List<Screen>();
@@ -368,7 +366,6 @@ namespace BelleFen.DigitalDispalySignage.Helper
                         //Can have multiple properties in a screen, add them all
                         if (response_screen.TypeName == "Video")
                         {
-                            var fileExtension = response_screen.ContentFilename;
                             if (response_screen.VideoType == 0)
                             {
                                 response_screen.TypeName = "Youtube";
@@ -509,15 +506,15 @@ namespace BelleFen.DigitalDispalySignage.Helper
             {
                 slideShowIds = schedule?.SlideShows?.Select(s => s.Id).ToList();
                 var scheduleFilename = schedule != null && schedule.IsDefault.Value ? defaultscheduleFileName : businessscheduleFileName;
-                var scheduleFilePath2 = Path.Combine(dayConfigFolder, scheduleFilename);
+                var scheduleFilePath = Path.Combine(dayConfigFolder, scheduleFilename);
                 try
                 {
-                    File.WriteAllText(scheduleFilePath2, scheduleData);
+                    File.WriteAllText(scheduleFilePath, scheduleData);
                 }
                 catch
                 {
                     Task.Delay(2000).Wait();
-                    File.WriteAllText(scheduleFilePath2, scheduleData);
+                    File.WriteAllText(scheduleFilePath, scheduleData);
                 }
                 //Write Screens from SlideShows
                 List<Screen> screens = new List<Screen>();
@@ -713,7 +710,6 @@ namespace BelleFen.DigitalDispalySignage.Helper
         {
             if (string.IsNullOrWhiteSpace(uuid))
             {
-                var registrationFilePath = Path.Combine(mainDir, registrationFileName);
                 var uuidFilePath = Path.Combine(mainDir, uuidFileName);
                 if (File.Exists(uuidFilePath))
                 {
@@ -750,7 +746,6 @@ namespace BelleFen.DigitalDispalySignage.Helper
             var myFilePath = Process.GetCurrentProcess().MainModule.FileName;
             string newFilePath = Path.ChangeExtension(myFilePath, ".scr");
             File.Copy(myFilePath, newFilePath);
-            var e = File.Exists(newFilePath);
         }
 
         private static void UnRegisterDevice()

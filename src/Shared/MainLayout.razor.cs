@@ -536,7 +536,7 @@ namespace BelleFen.DigitalDispalySignage.Shared
                 errorMessage = string.Empty;
                 // A fresh id per attempt. It is stored only when registration succeeds.
                 var uuid = Guid.NewGuid();
-                using var resultObj = ((ISignageService)new SignageService()).Register(RegistrationKey, uuid.ToString(), Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString(), Microsoft.Maui.ApplicationModel.AppInfo.Current.VersionString);
+                using var resultObj = new SignageService().Register(RegistrationKey, uuid.ToString(), Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString(), Microsoft.Maui.ApplicationModel.AppInfo.Current.VersionString);
                 if (resultObj != null)
                 {
                     var result = JsonSerializer.Deserialize<RegistrationResult>(resultObj, jsonSerializerOptions);
