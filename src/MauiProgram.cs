@@ -56,7 +56,7 @@ public static class MauiProgram
 	private static void SetupSerilog()
 	{
 		// Buffered log events are written to disk at least once a second.
-		TimeSpan _flushInterval = new TimeSpan(0, 0, 1);
+		TimeSpan flushInterval = new TimeSpan(0, 0, 1);
 		var logFilePath = Path.Combine(FileSystem.AppDataDirectory, "Log.log");
 		// Starts a new date-named file each day, caps each file at 1 GiB (1073741824 bytes), keeps
 		// the newest 22, and logs Microsoft sources only at Warning and above.
@@ -64,7 +64,7 @@ public static class MauiProgram
 			.MinimumLevel.Verbose()
 			.MinimumLevel.Override("Microsoft", Serilog.Events.LogEventLevel.Warning)
 			.Enrich.FromLogContext()
-			.WriteTo.File(logFilePath, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", flushToDiskInterval: _flushInterval, fileSizeLimitBytes: 1073741824, rollingInterval: RollingInterval.Day, encoding: System.Text.Encoding.UTF8, retainedFileCountLimit: 22)
+			.WriteTo.File(logFilePath, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", flushToDiskInterval: flushInterval, fileSizeLimitBytes: 1073741824, rollingInterval: RollingInterval.Day, encoding: System.Text.Encoding.UTF8, retainedFileCountLimit: 22)
 			.CreateLogger();
 	}
 }

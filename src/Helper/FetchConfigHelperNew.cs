@@ -602,12 +602,12 @@ namespace BelleFen.DigitalDispalySignage.Helper
                 var tzone = settingResult.TimeZone;
                 var settings = settingResult.Settings;
                 DateTime dateTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, tzone);
-                Setting timezonesettings = settings.Where(s => s.Day.ToLower() == dateTime.DayOfWeek.ToString().ToLower()).FirstOrDefault();
-                if (timezonesettings != null && timezonesettings.IsBusinessDay == true)
+                Setting todaySetting = settings.Where(s => s.Day.ToLower() == dateTime.DayOfWeek.ToString().ToLower()).FirstOrDefault();
+                if (todaySetting != null && todaySetting.IsBusinessDay == true)
                 {
-                    if (timezonesettings.Open != null && timezonesettings.Close != null)
+                    if (todaySetting.Open != null && todaySetting.Close != null)
                     {
-                        if (timezonesettings.Open.Value.ToTimeSpan() <= dateTime.TimeOfDay && dateTime.TimeOfDay <= timezonesettings.Close.Value.ToTimeSpan())
+                        if (todaySetting.Open.Value.ToTimeSpan() <= dateTime.TimeOfDay && dateTime.TimeOfDay <= todaySetting.Close.Value.ToTimeSpan())
                         {
                             if (isPresentScheudleBusiness == true)
                             {

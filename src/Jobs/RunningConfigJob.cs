@@ -56,12 +56,12 @@ namespace BelleFen.DigitalDispalySignage.Jobs
                     // DayOfWeek.ToString gives English names regardless of culture, which is what
                     // the switch cases rely on.
                     string currentDay = DateTime.Now.DayOfWeek.ToString();
-                    string scheduleStatus = Path.Combine(dayConfigFolder, "schedule.json");
+                    string scheduleFilePath = Path.Combine(dayConfigFolder, "schedule.json");
                     // With no schedule file nothing changes, so the last running screens file
                     // stays in place.
-                    if (File.Exists(scheduleStatus))
+                    if (File.Exists(scheduleFilePath))
                     {
-                        using (FileStream openStream = File.OpenRead(scheduleStatus))
+                        using (FileStream openStream = File.OpenRead(scheduleFilePath))
                         {
                             // Deserialize uses default options, not the camel-case ones above, so
                             // property names are matched case-sensitively. A file containing just
@@ -69,44 +69,44 @@ namespace BelleFen.DigitalDispalySignage.Jobs
                             // catch.
                             var schedule = JsonSerializer.Deserialize<Schedule>(openStream);
                             // Get Matching shedule for day
-                            bool daydata = false;
+                            bool isScheduledToday = false;
                             // A default schedule is active every day, ignoring the per-day repeat
                             // flags.
                             if (schedule.IsDefault != null && schedule.IsDefault == true)
                             {
-                                daydata = true;
+                                isScheduledToday = true;
                             }
                             else
                             {
                                 switch (currentDay.ToLower())
                                 {
                                     case "sunday":
-                                        daydata = schedule?.IsSundayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsSundayRepeat ?? false;
                                         break;
                                     case "monday":
-                                        daydata = schedule?.IsMondayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsMondayRepeat ?? false;
                                         break;
                                     case "tuesday":
-                                        daydata = schedule?.IsTuesdayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsTuesdayRepeat ?? false;
                                         break;
                                     case "wednesday":
-                                        daydata = schedule?.IsWednesdayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsWednesdayRepeat ?? false;
                                         break;
                                     case "thursday":
-                                        daydata = schedule?.IsThursdayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsThursdayRepeat ?? false;
                                         break;
                                     case "friday":
-                                        daydata = schedule?.IsFridayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsFridayRepeat ?? false;
                                         break;
                                     case "saturday":
-                                        daydata = schedule?.IsSaturdayRepeat ?? false;
+                                        isScheduledToday = schedule?.IsSaturdayRepeat ?? false;
                                         break;
                                 }
                             }
                             
                             // When today is active but config/screens.json is missing, the running
                             // copy is left as it was.
-                            if (daydata)
+                            if (isScheduledToday)
                             {
                                 
                                 // Check Screen configuration

@@ -387,7 +387,7 @@ namespace BelleFen.DigitalDispalySignage.Shared
         {
             if (currentScreen != null)
             {
-                var contentPathI = Path.Combine(mainDir, contentPath);
+                var contentFolder = Path.Combine(mainDir, contentPath);
                 if (currentScreen.TypeName == "Youtube")
                 {
                     embedId = currentScreen.ContentKey;
@@ -401,7 +401,7 @@ namespace BelleFen.DigitalDispalySignage.Shared
                 else if (currentScreen.TypeName == "Image")
                 {
                     // Image content keys are file names relative to the local content folder.
-                    currentContentKey = Path.Combine(contentPathI, currentScreen.ContentKey);
+                    currentContentKey = Path.Combine(contentFolder, currentScreen.ContentKey);
                     // The display view type's enum name doubles as the CSS class of the image box,
                     // e.g. "tile".
                     displayMode = Enum.GetName(currentScreen.DisplayViewType);
@@ -516,11 +516,11 @@ namespace BelleFen.DigitalDispalySignage.Shared
         }
         private void LoadRunningConfigAndSetCurrentScreen()
         {
-            var fold = Path.Combine(mainDir, runningConfigPath);
+            var runningConfigFolder = Path.Combine(mainDir, runningConfigPath);
             // No screens file leaves screens and currentScreen unchanged.
-            if (File.Exists(Path.Combine(fold, "screens.json")))
+            if (File.Exists(Path.Combine(runningConfigFolder, "screens.json")))
             {
-                using FileStream openStream = File.OpenRead(Path.Combine(fold, "screens.json"));
+                using FileStream openStream = File.OpenRead(Path.Combine(runningConfigFolder, "screens.json"));
                 // Deserialized with default options, unlike the camel-case options used for the
                 // registration reply.
                 screens = JsonSerializer.Deserialize<List<Screen>>(openStream);
