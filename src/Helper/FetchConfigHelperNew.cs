@@ -647,34 +647,31 @@ namespace BelleFen.DigitalDispalySignage.Helper
         private static void DeleteRunningConfigFile()
         {
             //Delete Old Running Config file
-            var runningconfigSourcefilepath = Path.Combine(runningconfigFolder, "screens.json");
-            if (File.Exists(runningconfigSourcefilepath))
+            if (File.Exists(runningFileScreens))
             {
                 try
                 {
-                    File.Delete(runningconfigSourcefilepath);
+                    File.Delete(runningFileScreens);
                 }
                 catch
                 {
                     Task.Delay(2000).Wait();
-                    File.Delete(runningconfigSourcefilepath);
+                    File.Delete(runningFileScreens);
                 }
             }
         }
         private static void LoadDefaultSchedule()
         {
-            var sourceFilePath = Path.Combine(configFolder, "defaultscreens.json");
-            if (File.Exists(sourceFilePath))
+            if (File.Exists(defaultTargetFileScreens))
             {
-                var destinationFile = Path.Combine(runningconfigFolder, "screens.json");
                 try
                 {
-                    File.Copy(sourceFilePath, destinationFile, true); //overwrite
+                    File.Copy(defaultTargetFileScreens, runningFileScreens, true); //overwrite
                 }
                 catch
                 {
                     Task.Delay(2000).Wait();
-                    File.Copy(sourceFilePath, destinationFile, true);
+                    File.Copy(defaultTargetFileScreens, runningFileScreens, true);
                 }
                 isPresentScheudleBusiness = false;
             }
@@ -685,18 +682,16 @@ namespace BelleFen.DigitalDispalySignage.Helper
         }
         private static void LoadBusinessSchedule()
         {
-            var sourceFilePath = Path.Combine(configFolder, "businessscreens.json");
-            if (File.Exists(sourceFilePath))
+            if (File.Exists(businessTargetFileScreens))
             {
-                var destinationFile = Path.Combine(runningconfigFolder, "screens.json");
                 try
                 {
-                    File.Copy(sourceFilePath, destinationFile, true); //overwrite
+                    File.Copy(businessTargetFileScreens, runningFileScreens, true); //overwrite
                 }
                 catch
                 {
                     Task.Delay(2000).Wait();
-                    File.Copy(sourceFilePath, destinationFile, true);
+                    File.Copy(businessTargetFileScreens, runningFileScreens, true);
                 }
                 isPresentScheudleBusiness = true;
             }
