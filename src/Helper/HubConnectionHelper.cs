@@ -9,7 +9,7 @@ namespace BelleFen.DigitalDispalySignage.Helper
         /// True only while a connection object exists and its state is Connected; reconnecting or
         /// disconnected reads as false.
         /// </summary>
-        public static bool isConnected => (connection == null || connection.State != HubConnectionState.Connected) ? false : true;
+        public static bool isConnected => connection != null && connection.State == HubConnectionState.Connected;
 
         public static void Connect()
         {
