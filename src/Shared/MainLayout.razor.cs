@@ -556,8 +556,8 @@ namespace BelleFen.DigitalDispalySignage.Shared
                         errorMessage = result.Message;
                     }
 
-                    // Success is judged by the cleared error message and the reply's status.
-                    if (string.IsNullOrWhiteSpace(errorMessage) && result.Status.ToLower() == "success")
+                    // Success is judged by the reply's status, as above.
+                    if (result.Status.ToLower() == "success")
                     {
                         isRegisterd = true;
                         // Configuration fetch runs off the UI thread in this order, so the schedule
